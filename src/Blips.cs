@@ -529,7 +529,8 @@ namespace LanlaNia.Radar
 					if( _drawn[i] != k ) Dress( i, k );
 					if( k == Hunting || k == EliteHunting || k == Boss ) Animate( i, k, now );
 					Vector2 to = new Vector2( x, y );
-					if( ( to - _at[i] ).sqrMagnitude > 0.0025f ) { _at[i] = to; _rt[i].anchoredPosition = to; }
+					// Written as !(<=) so that the NaN a new slot starts with always places it.
+					if( !( ( to - _at[i] ).sqrMagnitude <= 0.0025f ) ) { _at[i] = to; _rt[i].anchoredPosition = to; }
 					// Fish turn with their heading, updated past a 4° change.
 					if( k == Swimmer )
 					{

@@ -77,7 +77,7 @@ namespace LanlaNia.Radar
                 () => Policy.MaxRadarRange, Addons.WhyServer);
             // The large map needs the full radar mode; with MinimapOnly this switch stays
             // disabled.
-            addon.Switch(() => Loc.T("Radar.LargeMap"), LargeMap, () => active() && Policy.Radar == Policy.RadarMode.On, Addons.WhyServer);
+            addon.Switch(() => Loc.T("Radar.LargeMap"), LargeMap, () => active() && Policy.Radar == Policy.RadarMode.Full, Addons.WhyServer);
             addon.Switch(() => Loc.T("Radar.Animals"), Animals, active, Addons.WhyServer);
             addon.Switch(() => Loc.T("Radar.Tamed"), Tamed, active, Addons.WhyServer);
             addon.Switch(() => Loc.T("Radar.Neutral"), Neutral, active, Addons.WhyServer);
