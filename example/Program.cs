@@ -27,7 +27,7 @@ namespace LanlaNia.Radar.Example
             Console.WriteLine("Pointing at the large map:");
             for (int i = 0; i < scene.Blips.Count; i++)
             {
-                Vector2? at = scene.OnLargeMap(i);
+                Vector2? at = scene.Dot(scene.Blips.Large, i);
                 if (at != null) PrintHover(at.Value);
             }
             PrintHover(new Vector2(5f, 5f));
@@ -57,14 +57,15 @@ namespace LanlaNia.Radar.Example
             Blips blips = scene.Blips;
             Console.WriteLine(blips.Count + " tracked:");
             for (int i = 0; i < blips.Count; i++)
-                Console.WriteLine("  " + blips.Who(i).gameObject.name + " (" + Blips.KindName(blips.KindOf(i)) + "): corner map " + Where(blips.Small, i)
-                    + (large ? ", large map " + Where(blips.Large, i) : ""));
+                Console.WriteLine("  " + blips.Who(i).gameObject.name + " (" + Blips.KindName(blips.KindOf(i)) + "): corner map " + Where(scene, blips.Small, i)
+                    + (large ? ", large map " + Where(scene, blips.Large, i) : ""));
         }
 
-        static string Where(Blips.Layer layer, int i)
+        static string Where(Scene scene, Blips.Layer layer, int i)
         {
-            return layer.Root != null && layer.Root.gameObject.activeSelf && layer.Dot(i, out Vector2 at, out byte kind, out RectTransform rt)
-                ? at + (kind == Blips.Swimmer ? " turned " + rt.localEulerAngles.z.ToString("0") + "°" : "") : "hidden";
+            Vector2? at = scene.Dot(layer, i);
+            if (at == null) return "hidden";
+            return at + (scene.Blips.KindOf(i) == Blips.Swimmer ? " turned " + layer.Anchor(i).localEulerAngles.z.ToString("0") + "°" : "");
         }
 
         static void PrintHover(Vector2 screen)

@@ -111,10 +111,11 @@ namespace LanlaNia.Radar.Example
             }
         }
 
-        /// <summary>The screen point of a slot's marker on the large map, which covers the screen.</summary>
-        public Vector2? OnLargeMap(int slot)
+        /// <summary>Where a slot's marker stands on a map, or null while it is hidden there. The large map
+        /// covers the screen, so there this is also the marker's screen point.</summary>
+        public Vector2? Dot(Blips.Layer layer, int slot)
         {
-            return Blips.Large.Dot(slot, out Vector2 at, out byte kind, out RectTransform rt) ? at : (Vector2?)null;
+            return layer.Root != null && layer.Root.gameObject.activeSelf && layer.Dot(slot, out Vector2 at, out byte kind, out RectTransform rt) ? at : (Vector2?)null;
         }
 
         public T Add<T>(string name, float x, float z) where T : Component, new()

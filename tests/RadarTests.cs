@@ -34,12 +34,12 @@ namespace LanlaNia.Radar.Tests
         static Vector2? Dot(Blips.Layer layer, Scene s, Component c)
         {
             int i = Slot(s, c);
-            return i >= 0 && layer.Root.gameObject.activeSelf && layer.Dot(i, out Vector2 at, out byte k, out RectTransform rt) ? at : (Vector2?)null;
+            return i < 0 ? null : s.Dot(layer, i);
         }
 
         static Tip Hover(Scene s, Component c)
         {
-            Assert.NotNull(Addons.Hover(s.OnLargeMap(Slot(s, c)).Value, out Tip tip));
+            Assert.NotNull(Addons.Hover(Dot(s.Blips.Large, s, c).Value, out Tip tip));
             return tip;
         }
 
