@@ -120,20 +120,20 @@ namespace LanlaNia.Core
 
         public sealed class Control
         {
-            internal Func<string> Label_, Shown_, Why_;
-            internal Func<bool> Enabled_;
-            internal Action<float> Set_;
+            internal Func<string> _label, _shown, _why;
+            internal Func<bool> _enabled;
+            internal Action<float> _set;
 
-            public string Label { get { return Label_(); } }
-            public string Shown { get { return Shown_(); } }
-            public bool Enabled { get { return Enabled_(); } }
-            public string Why { get { return Enabled ? null : Why_(); } }
+            public string Label { get { return _label(); } }
+            public string Shown { get { return _shown(); } }
+            public bool Enabled { get { return _enabled(); } }
+            public string Why { get { return Enabled ? null : _why(); } }
 
             /// <summary>Changes the setting, only while the control is enabled.</summary>
             public bool Set(float value)
             {
                 if (!Enabled) return false;
-                Set_(value);
+                _set(value);
                 return true;
             }
         }
@@ -143,8 +143,8 @@ namespace LanlaNia.Core
             public Sprite Shape, Badge;
             public Color Colour, BadgeColour;
             public float Size;
-            internal Func<string> Name_;
-            public string Name { get { return Name_(); } }
+            internal Func<string> _name;
+            public string Name { get { return _name(); } }
         }
 
         public sealed class Addon
@@ -162,19 +162,19 @@ namespace LanlaNia.Core
 
             public void Switch(Func<string> label, ConfigEntry<bool> entry, Func<bool> enabled, Func<string> why)
             {
-                Controls.Add(new Control { Label_ = label, Enabled_ = enabled, Why_ = why, Shown_ = () => entry.Value ? "on" : "off", Set_ = v => entry.Value = v != 0 });
+                Controls.Add(new Control { _label = label, _enabled = enabled, _why = why, _shown = () => entry.Value ? "on" : "off", _set = v => entry.Value = v != 0 });
             }
 
             /// <summary>The value is held between min and the lower of max and limit().</summary>
             public void Slider(Func<string> label, ConfigEntry<float> entry, float min, float max, Func<float, string> format, Func<bool> enabled, Func<float> limit, Func<string> why)
             {
                 Func<float, float> hold = v => Mathf.Max(min, Mathf.Min(v, Mathf.Min(max, limit())));
-                Controls.Add(new Control { Label_ = label, Enabled_ = enabled, Why_ = why, Shown_ = () => format(hold(entry.Value)), Set_ = v => entry.Value = hold(v) });
+                Controls.Add(new Control { _label = label, _enabled = enabled, _why = why, _shown = () => format(hold(entry.Value)), _set = v => entry.Value = hold(v) });
             }
 
             public void Marker(Sprite shape, Color colour, float size, Func<string> name, Sprite badge, Color badgeColour)
             {
-                Legend.Add(new LegendEntry { Shape = shape, Colour = colour, Size = size, Name_ = name, Badge = badge, BadgeColour = badgeColour });
+                Legend.Add(new LegendEntry { Shape = shape, Colour = colour, Size = size, _name = name, Badge = badge, BadgeColour = badgeColour });
             }
         }
     }
