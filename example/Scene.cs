@@ -145,8 +145,6 @@ namespace LanlaNia.Radar.Example
         public void Dispose()
         {
             foreach (GameObject go in _made) UnityEngine.Object.Destroy(go);
-            Player.m_localPlayer = null;
-            Minimap.instance = null;
             Policy.Apply();
         }
     }

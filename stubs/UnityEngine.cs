@@ -91,7 +91,6 @@ namespace UnityEngine
         public static void Destroy(Object o)
         {
             if (o == null) return;
-            o._destroyed = true;
             if (o is GameObject go)
             {
                 go.transform.SetParent(null);
@@ -100,15 +99,21 @@ namespace UnityEngine
             else if (o is Component c)
             {
                 c.gameObject.Remove(c);
-                c.SendMessage("OnDestroy", c);
+                End(c);
             }
         }
 
         static void Kill(GameObject go)
         {
             go._destroyed = true;
-            foreach (Component c in go.Components) { c._destroyed = true; c.SendMessage("OnDestroy", c); }
+            foreach (Component c in go.Components) End(c);
             foreach (Transform child in go.transform.Children.ToArray()) Kill(child.gameObject);
+        }
+
+        static void End(Component c)
+        {
+            c._destroyed = true;
+            c.SendMessage("OnDestroy", c);
         }
 
         // The engine's rule: a destroyed object compares equal to null.
