@@ -554,8 +554,9 @@ namespace LanlaNia.Radar
 			{
 				RectTransform rt = _rt[i];
 				if( _drawn[i] == Hidden ) rt.gameObject.SetActive( true );
-				// A fish's rotation is thrown away the instant the slot stops being one.
-				if( _drawn[i] == Swimmer && kind != Swimmer ) rt.localRotation = Quaternion.identity;
+				// A fish's rotation is thrown away the instant the slot stops being one, also when
+				// the slot was hidden in between.
+				if( kind != Swimmer ) rt.localRotation = Quaternion.identity;
 				_drawn[i] = kind;
 				Color c = Colors[kind];
 				// The node is 16/11 of the nominal size, so an 8 marker spans about 11.6.

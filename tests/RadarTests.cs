@@ -288,6 +288,14 @@ namespace LanlaNia.Radar.Tests
             s.Fish.transform.forward = new Vector3(-1f, 0f, -1f);
             s.Frames(1);
             Assert.Equal(-135f, rt.localEulerAngles.z, 3);
+            // The fish's slot is hidden, then taken by the trader: its marker stands upright.
+            int slot = Slot(s, s.Fish);
+            RadarPlugin.Fish.Value = false;
+            s.Frames(1);
+            s.Spawn<Character>("Boar", 110f, 210f, Character.Faction.AnimalsVeg);
+            s.Frames(1);
+            Assert.Equal(slot, Slot(s, s.Trader));
+            Assert.Equal(0f, rt.localEulerAngles.z, 3);
         }
 
         [Fact]
