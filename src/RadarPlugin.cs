@@ -62,7 +62,7 @@ namespace LanlaNia.Radar
             new Harmony(Guid).PatchAll(typeof(TraderPatch));
 
             // Pointing at a dot on the large map shows who it is.
-            Core.Addons.OnMapHover(_blips.MapHover);
+            Addons.OnMapHover(_blips.MapHover);
 
             // Most settings can only be changed when the local switch is on and the server has not
             // turned the radar off.
@@ -84,18 +84,16 @@ namespace LanlaNia.Radar
             addon.Switch(() => Loc.T("Radar.Fish"), Fish, active, Addons.WhyServer);
 
             // The order in which the legend lists the kinds.
-            byte[] kinds = { 4, 5, 6, 8, 3, 2, 1, 0, 9 };
+            byte[] kinds = { Blips.Hostile, Blips.Hunting, Blips.Elite, Blips.Boss, Blips.Merchant, Blips.Neutral, Blips.Pet, Blips.Animal, Blips.Swimmer };
             foreach (byte kind in kinds)
             {
-                // A copy of the kind, so each legend name lambda keeps the kind it was made for.
-                byte k = kind;
-                Sprite badge = kind == 8 ? Theme.Icons.Get("star") : kind == 3 ? Theme.Icons.Get("coins") : null;
+                Sprite badge = kind == Blips.Boss ? Theme.Icons.Get("star") : kind == Blips.Merchant ? Theme.Icons.Get("coins") : null;
                 // Gold goes with the star badge; all other kinds get parchment, including those
                 // without a badge.
-                Color badgeColour = kind == 8 ? Palette.Gold : Palette.Parchment;
+                Color badgeColour = kind == Blips.Boss ? Palette.Gold : Palette.Parchment;
                 // Drawn a little bigger than on the minimap, so the legend is easy to read.
                 addon.Marker(Blips.SpriteOf(kind), Blips.Colors[kind], Blips.Sizes[kind] * Sprites.Pad * 1.25f,
-                    () => Blips.KindName(k), badge, badgeColour);
+                    () => Blips.KindName(kind), badge, badgeColour);
             }
         }
 
