@@ -154,7 +154,7 @@ namespace LanlaNia.Radar
 			float r2 = range * range;
 			bool animals = RadarPlugin.Animals.Value, tamed = RadarPlugin.Tamed.Value,
 				neutral = RadarPlugin.Neutral.Value;
-			bool hunt = Policy.RadarMonsters;
+			bool monsters = Policy.RadarMonsters;
 			// One lap, into `_tf`/`_kind` directly.
 			int n = 0;
 			// Characters fill the 160 slots first, so traders and fish are dropped before
@@ -170,7 +170,7 @@ namespace LanlaNia.Radar
 				// 10000.
 				if( d.x * d.x + d.z * d.z > r2 )
 					continue;
-				byte kind = Classify( p, c, animals, tamed, neutral, hunt );
+				byte kind = Classify( p, c, animals, tamed, neutral, monsters );
 				if( kind == Hidden )
 					continue;
 				_tf[n] = tf;
@@ -217,9 +217,9 @@ namespace LanlaNia.Radar
 				return Hidden;
 			// Bosses first, then tamed creatures, then anything that is not an enemy.
 			if( c.IsBoss() )
-				return monsters ? Boss : (byte) Hidden;
-			if( c.IsTamed() ) return tamed ? Pet : (byte) Hidden;
-			if( !BaseAI.IsEnemy( p, c ) ) return neutral ? Neutral : (byte) Hidden;
+				return monsters ? Boss : Hidden;
+			if( c.IsTamed() ) return tamed ? Pet : Hidden;
+			if( !BaseAI.IsEnemy( p, c ) ) return neutral ? Neutral : Hidden;
 			// Animals: an `AnimalAI`, or the animal faction while not hunting.
 			BaseAI ai = c.GetBaseAI();
 			// Only a Humanoid whose MonsterAI has a target counts as hunting.
@@ -227,11 +227,11 @@ namespace LanlaNia.Radar
 			// An AnimalAI is always an animal. An animal-faction creature with another AI falls
 			// through to the monster kinds while it hunts.
 			if( ai is AnimalAI || ( f == Character.Faction.AnimalsVeg && !hunting ) )
-				return animals ? Animal : (byte) Hidden;
+				return animals ? Animal : Hidden;
 			if( !monsters ) return Hidden;
 			// For example, a max health of exactly 500 already makes a creature an Elite.
 			if( c.GetMaxHealth() >= EliteHealth )
-				return hunting ? EliteHunting : (byte) Elite;
+				return hunting ? EliteHunting : Elite;
 			return hunting ? Hunting : Hostile;
 		}
 
@@ -283,7 +283,7 @@ namespace LanlaNia.Radar
 				int sig = ( ( kind * 31 + hp ) * 31 + maxhp ) * 31 + ( lv * 7 ) + (int) ( m / 2f ) * 131 + Loc.Stamp.GetHashCode();
 				if( _tip.Version == sig ) return _tip;
 				Tip t = _tip.Reset( Localization.instance.Localize( c.m_name ), sig );
-				t.TitleColor = kind == Animal ? (Color?) Palette.Parchment : Colors[kind];
+				t.TitleColor = kind == Animal ? Palette.Parchment : Colors[kind];
 				t.Icon = Face( c.gameObject );
 				// Level 1 adds no stars; level 3 adds two.
 				t.Sub = KindName( kind ) + ( lv > 1 ? " · " + new String( '★', lv - 1 ) : "" ) + " · " + Loc.Dist( m );
@@ -295,26 +295,26 @@ namespace LanlaNia.Radar
 			if( _hoverTr != null )
 			{
 				// The constants 17 and 29 keep trader and fish signatures apart from each other.
-				int ls = 17 + (int) ( m / 2f ) * 131 + Loc.Stamp.GetHashCode();
-				if( _tip.Version == ls ) return _tip;
-				Tip ls2 = _tip.Reset( Localization.instance.Localize( _hoverTr.m_name ), ls );
-				ls2.TitleColor = Colors[Merchant];
-				ls2.Icon = Icons.Get( "coins" );
-				ls2.Sub = KindName( Merchant ) + " · " + Loc.Dist( m );
-				return ls2;
+				int sig = 17 + (int) ( m / 2f ) * 131 + Loc.Stamp.GetHashCode();
+				if( _tip.Version == sig ) return _tip;
+				Tip t = _tip.Reset( Localization.instance.Localize( _hoverTr.m_name ), sig );
+				t.TitleColor = Colors[Merchant];
+				t.Icon = Icons.Get( "coins" );
+				t.Sub = KindName( Merchant ) + " · " + Loc.Dist( m );
+				return t;
 			}
 			if( _hoverF != null )
 			{
 				ItemDrop drop = _hoverF.GetComponent<ItemDrop>();
 				// Quality is taken as 1 when there is no ItemDrop.
 				int q = drop != null ? drop.m_itemData.m_quality : 1;
-				int fs = 29 + q * 7 + (int) ( m / 2f ) * 131 + Loc.Stamp.GetHashCode();
-				if( _tip.Version == fs ) return _tip;
-				Tip f = _tip.Reset( Localization.instance.Localize( _hoverF.m_name ), fs );
-				f.TitleColor = Colors[Swimmer];
-				f.Icon = drop != null ? drop.m_itemData.GetIcon() : null;
-				f.Sub = KindName( Swimmer ) + ( q > 1 ? " · " + new String( '★', q - 1 ) : "" ) + " · " + Loc.Dist( m );
-				return f;
+				int sig = 29 + q * 7 + (int) ( m / 2f ) * 131 + Loc.Stamp.GetHashCode();
+				if( _tip.Version == sig ) return _tip;
+				Tip t = _tip.Reset( Localization.instance.Localize( _hoverF.m_name ), sig );
+				t.TitleColor = Colors[Swimmer];
+				t.Icon = drop != null ? drop.m_itemData.GetIcon() : null;
+				t.Sub = KindName( Swimmer ) + ( q > 1 ? " · " + new String( '★', q - 1 ) : "" ) + " · " + Loc.Dist( m );
+				return t;
 			}
 			return null;
 		}
@@ -566,15 +566,15 @@ namespace LanlaNia.Radar
 				body.color = c;
 				rt.sizeDelta = new Vector2( ring, ring );
 				Sprite emblem = kind == Boss ? Icons.Get( "star" ) : kind == Merchant ? Icons.Get( "coins" ) : null;
-				Image starImg = _icon[i];
-				bool star = emblem != null;
-				if( starImg.gameObject.activeSelf != star ) starImg.gameObject.SetActive( star );
-				if( star )
+				Image icon = _icon[i];
+				bool hasEmblem = emblem != null;
+				if( icon.gameObject.activeSelf != hasEmblem ) icon.gameObject.SetActive( hasEmblem );
+				if( hasEmblem )
 				{
-					float gs = Sizes[kind] * ( kind == Boss ? 0.56f : 0.6f );
-					starImg.sprite = emblem;
-					starImg.color = kind == Boss ? Palette.Gold : Palette.Parchment;
-					starImg.rectTransform.sizeDelta = new Vector2( gs, gs );
+					float iconSize = Sizes[kind] * ( kind == Boss ? 0.56f : 0.6f );
+					icon.sprite = emblem;
+					icon.color = kind == Boss ? Palette.Gold : Palette.Parchment;
+					icon.rectTransform.sizeDelta = new Vector2( iconSize, iconSize );
 				}
 				bool pulsing = kind == Hunting || kind == EliteHunting || kind == Boss;
 				Image pulse = _ring[i];
@@ -604,26 +604,26 @@ namespace LanlaNia.Radar
 			#region Pool
 			private void Make()
 			{
-				RectTransform o = Ui.Node( _root, "b" + _made );
+				RectTransform node = Ui.Node( _root, "b" + _made );
 				// Anchors at the bottom-left corner make anchoredPosition the same min-based x,y
 				// that Place computes, which is why Hover subtracts rect.min.
-				o.anchorMin = Vector2.zero;
-				o.anchorMax = Vector2.zero;
-				o.pivot = new Vector2( 0.5f, 0.5f );
-				RectTransform r = Ui.Center( o, "ring", 0f, 0f, 10f, 10f );
-				Image ri = Ui.Img( r, Sprites.Ring, Color.white );
-				Image b = Ui.Img( Ui.Stretch( o, "body", 0f ), Sprites.Disc, Color.white );
-				RectTransform ig = Ui.Center( o, "icon", 0f, 0f, 10f, 10f );
-				Image gi = Ui.Img( ig, null, Color.white );
-				gi.preserveAspect = true;
-				r.gameObject.SetActive( false );
-				ig.gameObject.SetActive( false );
-				_rt[_made] = o; _img[_made] = b; _ring[_made] = ri; _icon[_made] = gi;
+				node.anchorMin = Vector2.zero;
+				node.anchorMax = Vector2.zero;
+				node.pivot = new Vector2( 0.5f, 0.5f );
+				RectTransform ringRt = Ui.Center( node, "ring", 0f, 0f, 10f, 10f );
+				Image pulse = Ui.Img( ringRt, Sprites.Ring, Color.white );
+				Image body = Ui.Img( Ui.Stretch( node, "body", 0f ), Sprites.Disc, Color.white );
+				RectTransform iconRt = Ui.Center( node, "icon", 0f, 0f, 10f, 10f );
+				Image icon = Ui.Img( iconRt, null, Color.white );
+				icon.preserveAspect = true;
+				ringRt.gameObject.SetActive( false );
+				iconRt.gameObject.SetActive( false );
+				_rt[_made] = node; _img[_made] = body; _ring[_made] = pulse; _icon[_made] = icon;
 				_drawn[_made] = Hidden;
 				_at[_made] = new Vector2( Single.NaN, Single.NaN );
 				_made++;
 				// Nodes start inactive, and Dress activates them because _drawn starts as Hidden.
-				o.gameObject.SetActive( false ); // revealed on first use
+				node.gameObject.SetActive( false ); // revealed on first use
 			}
 
 			private void Hide( int i )
