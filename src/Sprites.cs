@@ -53,7 +53,7 @@ namespace LanlaNia.Radar
             for (int iy = 0; iy < Tex; iy++)
                 for (int x = 0; x < Tex; x++)
                 {
-                    float ox = 0, oy = 0, clip = 0, markerPad = 0;
+                    float r = 0, g = 0, b = 0, a = 0;
                     for (int sy = 0; sy < n; sy++)
                         for (int sx = 0; sx < n; sx++)
                         {
@@ -67,44 +67,44 @@ namespace LanlaNia.Radar
                             {
                                 // The ring is only a solid band between 18 and 22 pixels, with no
                                 // shadow.
-                                if (d <= Body && d >= 18f) { ox++; oy++; clip++; markerPad++; }
+                                if (d <= Body && d >= 18f) { r++; g++; b++; a++; }
                             }
                             else if (d <= edge)
                             {
-                                if (shape == 2) { ox += 0.09f; oy += 0.07f; clip += 0.055f; markerPad += 0.94f; }
+                                if (shape == 2) { r += 0.09f; g += 0.07f; b += 0.055f; a += 0.94f; }
                                 else
                                 {
                                     // Shaded, lightest a little off the centre.
                                     float glow = Mathf.Clamp01(1f - (dy + 9.9f) * (dy + 9.9f) / 242f - dx * dx / 484f);
                                     float shade = 0.82f + 0.18f * glow;
-                                    ox += shade; oy += shade; clip += shade; markerPad++;
+                                    r += shade; g += shade; b += shade; a++;
                                 }
                             }
                             else if (d <= Body)
                             {
                                 // The rim.
-                                if (shape == 2) { ox++; oy++; clip++; }
-                                else { ox += 0.06f; oy += 0.045f; clip += 0.035f; }
-                                markerPad += 0.95f;
+                                if (shape == 2) { r++; g++; b++; }
+                                else { r += 0.06f; g += 0.045f; b += 0.035f; }
+                                a += 0.95f;
                             }
                             else if (d <= Body + 7f)
                             {
                                 // The shadow outside the rim.
                                 float t = 1f - (d - Body) / 7f;
-                                markerPad += 0.42f * t * t;
+                                a += 0.42f * t * t;
                             }
                         }
                     // Alpha is the mean coverage of the 16 samples.
-                    markerPad /= n * n;
+                    a /= n * n;
                     // Dividing by the summed weights keeps edge pixels at the full colour of what
                     // they cover. For example, half rim samples give r = 0.48 / 7.6 ≈ 0.063, the
                     // rim's own colour. Uncovered pixels get w = 0, not a division by zero.
-                    float w = markerPad > 0 ? 1f / (markerPad * n * n) : 0;
+                    float w = a > 0 ? 1f / (a * n * n) : 0;
                     px[iy * Tex + x] = new Color32(
-                        (byte)(Mathf.Clamp01(ox * w) * 255f),
-                        (byte)(Mathf.Clamp01(oy * w) * 255f),
-                        (byte)(Mathf.Clamp01(clip * w) * 255f),
-                        (byte)(Mathf.Clamp01(markerPad) * 255f));
+                        (byte)(Mathf.Clamp01(r * w) * 255f),
+                        (byte)(Mathf.Clamp01(g * w) * 255f),
+                        (byte)(Mathf.Clamp01(b * w) * 255f),
+                        (byte)(Mathf.Clamp01(a) * 255f));
                 }
 
             Texture2D tex = new Texture2D(Tex, Tex, TextureFormat.RGBA32, true) { name = "TalmeVik.Radar." + shape, filterMode = FilterMode.Trilinear, wrapMode = TextureWrapMode.Clamp, anisoLevel = 1 };
